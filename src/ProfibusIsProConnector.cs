@@ -1,0 +1,13 @@
+#region Usings
+using IPETRONIK.IPEmotion.Acquisition.MalApi;
+#endregion
+
+namespace Profibus
+{
+	/// <summary>
+	/// Connector type that inherits all address handling from the base class.
+	/// </summary>
+	public class ProfibusIsProConnector : ProfibusBaseConnector
+	{
+	}
+}
