@@ -34,7 +34,7 @@ namespace Profibus
 					bool found = false;
 					foreach (var channel in channels)
 					{
-						if (channel.Name.Equals(currentName) && channel != this)
+						if (channel.Name.Equals(currentName) && channel != malNode)
 						{
 							++id;
 							found = true;

@@ -125,7 +125,6 @@ namespace Profibus
 				iUserDataList = new int[iUserLen];
 				for (int i = 0; i < iUserLen; i++)
 				{
-					iUserDataList[i] = 0;
 					var iBuffer = ReadGsdIntList("Ext_User_Prm_Data_Const\\s*\\("+i+"\\)", sContent);
 					for (int y = 0; y < iBuffer.Length; y++)
 					{
