@@ -110,7 +110,7 @@ namespace Profibus
 				if ((cBase & 0x80) > 0)
 				{
 					ins = (byte) ((cExtend2 & 0x3F) + 1);
-					if ((cExtend1 & 0x40) > 0)
+					if ((cExtend2 & 0x40) > 0)
 					{
 						insFloat = true;
 					}

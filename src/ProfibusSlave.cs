@@ -137,14 +137,15 @@ namespace Profibus
 				}			
 			}
 			string sUserParameter = "";
-			// Writes iUserLen hex values without leading zeros, e.g. 10,0,255 becomes "A,0,FF".
+			// Writes iUserLen hex values without leading zeros, e.g. 10,0,255 becomes "A,0,FF"; values
+			// missing from a shorter list are written as 0.
 			for (int i = 0; i < iUserLen; i++)
 			{
 				if (i > 0)
 				{
 					sUserParameter += ",";
 				}
-				sUserParameter += iUserDataList[i].ToString("X");
+				sUserParameter += (i < iUserDataList.Length ? iUserDataList[i] : 0).ToString("X");
 			}
 			malNode.SetParameter("userParameter", sUserParameter);
 
@@ -173,8 +174,8 @@ namespace Profibus
 		public string ReadGsdValue(string sKey, string sContent)
 		{
 			// sKey is used as a regex pattern, which is how the Ext_User_Prm_Data_Const pattern
-			// with an index works; the first match wins.
-			Regex oRx = new Regex(sKey + "\\s*=\\s*([^\r\n]*)");
+			// with an index works; the key must start its line and the first match wins.
+			Regex oRx = new Regex("^\\s*" + sKey + "\\s*=\\s*([^\r\n]*)", RegexOptions.Multiline);
 			Match oMatch = oRx.Match(sContent);
 			if (oMatch.Success)
 			{

@@ -106,11 +106,11 @@ namespace Profibus.Tests
 		}
 
 		[Fact]
-		public void ImportGsdReadsHexAndDecimalValues()
+		public void ImportGsdReadsHexAndDecimalValuesPaddedToFixedLength()
 		{
-			var slave = Slave(Connector("add 0/0 Slave"), "Vendor_Name = \"Acme\"\nModel_Name = \"IO 8\"\nIdent_Number = 0x1234\nSync_Mode_supp = 1\nUser_Prm_Data_Len = 3\nUser_Prm_Data = 0x0A,0,255\n");
+			var slave = Slave(Connector("add 0/0 Slave"), "Vendor_Name = \"Acme\"\nModel_Name = \"IO 8\"\nIdent_Number = 0x1234\nSync_Mode_supp = 1\nMax_User_Prm_Data_Len = 5\nUser_Prm_Data_Len = 4\nUser_Prm_Data = 0x0A,0,255\n");
 			Assert.Equal(0x1234, slave.GetParameter("identNumber"));
-			Assert.Equal("A,0,FF", slave.GetParameter("userParameter"));
+			Assert.Equal("A,0,FF,0", slave.GetParameter("userParameter"));
 			Assert.Equal(false, slave.GetParameter("freezeEnabled"));
 			Assert.Equal(true, slave.GetParameter("syncEnabled"));
 			Assert.Equal("Acme IO 8", slave.Name);
