@@ -49,8 +49,7 @@ namespace Profibus
 			{
 				return string.Empty;
 			}
-			var uValue = (String)newValue;
-			var aValues = uValue.Split(',');
+			var aValues = ((String)newValue).Split(',');
 
 			try
 			{

@@ -65,8 +65,7 @@ namespace Profibus
 			{
     			return string.Empty;
 			}
-			var uValue = (String)newValue;
-			var aValues = uValue.Split(',');
+			var aValues = ((String)newValue).Split(',');
 
 			try
 			{
@@ -112,13 +111,12 @@ namespace Profibus
 		
 			// User Prms auslesen
 			var iUserLen = ReadGsdIntValue("User_Prm_Data_Len", sContent);
-			var iUserDataList = new int[0];
 			// When the fixed length is 0 the maximum length is used instead.
 			if (iUserLen == 0)
 			{
 				iUserLen = ReadGsdIntValue("Max_User_Prm_Data_Len", sContent);
 			}
-			iUserDataList = ReadGsdIntList("User_Prm_Data", sContent);
+			var iUserDataList = ReadGsdIntList("User_Prm_Data", sContent);
 			if (iUserDataList.Length == 0)
 			{
 				// Max_User_Prm_Data_Len-Byte aus User_Prm_Data\s*\(\d\) rauslesen
@@ -179,8 +177,7 @@ namespace Profibus
 			Match oMatch = oRx.Match(sContent);
 			if (oMatch.Success)
 			{
-				string sValue = oMatch.Groups[1].Value;
-				return sValue;
+				return oMatch.Groups[1].Value;
 			}
 			else
 			{
@@ -196,16 +193,14 @@ namespace Profibus
 			try
 			{
 				string sValue = ReadGsdValue(sKey, sContent);
-				int iValue = 0;
 				if (sValue.Trim().StartsWith("0x") || sValue.Trim().StartsWith("0X"))
 				{
-					iValue = Int32.Parse(sValue.Substring(2), NumberStyles.HexNumber);
+					return Int32.Parse(sValue.Substring(2), NumberStyles.HexNumber);
 				}
 				else
 				{
-					iValue = Int32.Parse(sValue, NumberStyles.Number);
+					return Int32.Parse(sValue, NumberStyles.Number);
 				}
-				return iValue;
 			}
 			catch (FormatException oFormatException)
 			{
@@ -228,7 +223,6 @@ namespace Profibus
 				int i = 0;
 				foreach (string sSingleValue in sValues)
 				{
-					iValues[i] = 0;
 					if (sSingleValue.Trim().StartsWith("0x") || sSingleValue.Trim().StartsWith("0X"))
 					{
 						iValues[i] = Int32.Parse(sSingleValue.Trim().Substring(2), NumberStyles.HexNumber);
@@ -243,8 +237,7 @@ namespace Profibus
 			}
 			catch (FormatException)
 			{
-				int[] iValues = new int[0];
-				return iValues;
+				return new int[0];
 			}
 		}
 		#endregion
