@@ -17,11 +17,11 @@ namespace Profibus
 		/* Creation of a new configuration */
 		public void InitAfterUserCreate()
 		{
-			var connector = malNode.Extension;
-			if (connector == null)
+			var extension = malNode.Extension;
+			if (extension == null)
 				return;
 			//System was added in the child list of current parent 
-			connector.MalNode.SetParameter("deviceId", connector.MalNode.ParentMalNode.ChildMalNodeList.Count);
+			extension.MalNode.SetParameter("deviceId", extension.MalNode.ParentMalNode.ChildMalNodeList.Count);
 		}
 		
 		/* Loading a configuration/binary configuration */

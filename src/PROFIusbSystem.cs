@@ -17,11 +17,11 @@ namespace Profibus
 		/* Creation of a new configuration */
 		public void InitAfterUserCreate()
 		{
-			var connector = malNode.Extension;
-			if (connector == null)
+			var extension = malNode.Extension;
+			if (extension == null)
 				return;
 			//System is created once and the connector has only the System as child
-			connector.MalNode.SetParameter("deviceId", 0);
+			extension.MalNode.SetParameter("deviceId", 0);
 		}
 		
 		/* Loading a configuration/binary configuration */

@@ -92,23 +92,23 @@ namespace Profibus
 		/// </summary>
 		public static List<byte> GetAllDpAdresses(IMalNode connector, IMalNode excluding, bool includingConnector)
 		{
-			var al = new List<byte>();
+			var dpAddresses = new List<byte>();
 			if (includingConnector)
 			{
-				al.Add((byte)connector.GetParameter("dpAddress"));
+				dpAddresses.Add((byte)connector.GetParameter("dpAddress"));
 			}
 			foreach (IMalNode node in connector.ChildMalNodeList)
 			{
 				if (node != excluding && node.GetParameter("dpAddress") is byte)
 				{
 					var dpad = (byte)node.GetParameter("dpAddress");
-					if (!al.Contains(dpad))
+					if (!dpAddresses.Contains(dpad))
 					{
-						al.Add(dpad);
+						dpAddresses.Add(dpad);
 					}
 				}
 			}
-			return al;
+			return dpAddresses;
 		}
 		#endregion
 	}
